@@ -19,7 +19,7 @@ namespace ValraRia.Data
 	/// <summary>
 	/// This component manages the interaction between a monitor GUI or AddIn and file data
 	/// </summary>
-	public class BSTMonitor : Topos.SamplesFile.BSTSamplesFile, IMonitor, IMonitorAdvanced, IMonitorBrowser
+	public class BSTMonitor : BSTSamplesFile, IMonitor, IMonitorAdvanced, IMonitorBrowser
 	{
 		private ProviderFile mProviderFile = null;
 		//Browser setup and param
@@ -225,7 +225,7 @@ namespace ValraRia.Data
 			// parameters, so all four fields must point at the same instance.
 			mSmplBrParam = (SampleBrowserParam)mMonBrParam;
 			mISetupParams = mMonBrParam;
-			mFileParams = (IFileOpenSaveParam)mMonBrParam;
+			mFileParams = mMonBrParam;
 
 			return mISetupParams;
 		}
@@ -260,7 +260,7 @@ namespace ValraRia.Data
 			{
 				this.mSmplBrParam = (SampleBrowserParam)this.mMonBrParam;
 				mISetupParams = this.mMonBrParam;
-				mFileParams = (IFileOpenSaveParam)this.mMonBrParam;
+				mFileParams = this.mMonBrParam;
 			}
 
 			return mISetupParams;
