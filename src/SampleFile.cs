@@ -584,6 +584,7 @@ namespace ValraRia.Data
                 }
                 else
                 {
+                  mSplCount++;
                   HandleData(isBrowser, token);
                 }
               }

@@ -110,7 +110,7 @@ public class SamplesFileTests : IDisposable
 
 		DataSet ds = Load(tier, param);
 
-		Assert.Equal(5, ds.Tables["Samples"].Rows.Count);
+		Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Column(ds.Tables["Samples"], "SampleCount"));
 		Assert.Equal(12, ds.Tables["Elements"].Rows.Count);
 	}
 
