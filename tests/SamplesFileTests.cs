@@ -14,7 +14,6 @@ using Xunit;
 public class SamplesFileTests : IDisposable
 {
 	private readonly TestFiles mFiles = new TestFiles();
-	private string mFileA, mFileB;
 
 	public void Dispose()
 	{
@@ -24,13 +23,9 @@ public class SamplesFileTests : IDisposable
 	/// <summary>A Samples File session whose setup chose both files, as SelectFiles leaves it.</summary>
 	private BSTier Session(out FileParams param)
 	{
-		mFileA = mFiles.Write("a.csv", TestFiles.FileA);
-		mFileB = mFiles.Write("b.csv", TestFiles.FileB);
-		File.SetLastWriteTime(mFileA, DateTime.Now.AddMinutes(-5));
-		BSTier tier = TestFiles.Open("Samples File", AcquisitionType.Browser, mFileB);
-		param = (FileParams)tier.BaseISetupParams;
-		param.FileListAdd(mFileB);
-		param.FileListAdd(mFileA);
+		BSTier tier = mFiles.SamplesSession(out param);
+		param.FileListAdd(mFiles.PathB);
+		param.FileListAdd(mFiles.PathA);
 		param.FileListSort();
 		return tier;
 	}
@@ -62,7 +57,7 @@ public class SamplesFileTests : IDisposable
 	{
 		FileParams param;
 		BSTier tier = Session(out param);
-		Assert.Equal(new[] { mFileA, mFileB }, param.GetFileList.Cast<string>());
+		Assert.Equal(new[] { mFiles.PathA, mFiles.PathB }, param.GetFileList.Cast<string>());
 
 		DataTable samples = tier.GetBrowserData().Tables["Samples"];
 
@@ -78,7 +73,7 @@ public class SamplesFileTests : IDisposable
 	{
 		FileParams param;
 		BSTier tier = Session(out param);
-		File.WriteAllText(mFileB, TestFiles.Header + "Fe,Fe +/-,Comment,x\n");
+		File.WriteAllText(mFiles.PathB, TestFiles.Header + "Fe,Fe +/-,Comment,x\n");
 
 		Assert.Throws<BSTierException>(() => tier.GetBrowserData());
 	}
@@ -197,7 +192,7 @@ public class SamplesFileTests : IDisposable
 		tier.BaseISetupParams.Save(stream);
 		stream.Position = 0;
 
-		FileParams restored = (FileParams)TestFiles.Open("Samples File", AcquisitionType.Browser, mFileA, stream).BaseISetupParams;
+		FileParams restored = (FileParams)TestFiles.Open("Samples File", AcquisitionType.Browser, mFiles.PathA, stream).BaseISetupParams;
 
 		Assert.True(restored.RunningAvgEnable);
 		Assert.Equal(3, restored.RunningAvgSplCnt);

@@ -13,7 +13,6 @@ using static DialogAnswers;
 public class SetupDialogTests : IDisposable
 {
 	private readonly TestFiles mFiles = new TestFiles();
-	private string mFileA, mFileB;
 
 	public void Dispose()
 	{
@@ -23,11 +22,7 @@ public class SetupDialogTests : IDisposable
 	/// <summary>A session on b.csv whose parameters chose line 4 before.</summary>
 	private BSTier Session(out FileParams param)
 	{
-		mFileA = mFiles.Write("a.csv", TestFiles.FileA);
-		mFileB = mFiles.Write("b.csv", TestFiles.FileB);
-		File.SetLastWriteTime(mFileA, DateTime.Now.AddMinutes(-5));
-		BSTier tier = TestFiles.Open("Samples File", AcquisitionType.Browser, mFileB);
-		param = (FileParams)tier.BaseISetupParams;
+		BSTier tier = mFiles.SamplesSession(out param);
 		param.SampleIDs.Add(4);
 		return tier;
 	}
@@ -55,7 +50,7 @@ public class SetupDialogTests : IDisposable
 		}))
 			Assert.True(tier.RunSetup());
 
-		Assert.Equal(new[] { mFileA, mFileB }, param.GetFileList.Cast<string>());
+		Assert.Equal(new[] { mFiles.PathA, mFiles.PathB }, param.GetFileList.Cast<string>());
 		Assert.Equal(new[] { "Bar C" }, preselected);
 		Assert.Equal(new[] { 4, 5 }, param.SampleIDs.Cast<int>());
 		Assert.True(param.RunningAvgEnable);

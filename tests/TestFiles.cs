@@ -29,6 +29,7 @@ public class TestFiles : IDisposable
 		Line(5, "Brass E", "0.99", "61.5,0.3,35.4,0.3") + "\n";
 
 	public readonly string Dir = Path.Combine(Path.GetTempPath(), "valraria-" + Guid.NewGuid().ToString("N"));
+	public string PathA, PathB;
 
 	public TestFiles()
 	{
@@ -48,6 +49,17 @@ public class TestFiles : IDisposable
 		BSTier tier = new AddInManager().GetBSTier(new BSTierInfo(dataType));
 		tier.AcquisitionType = acquisition;
 		tier.OpenSession(new DBConnection(connection), saved);
+		return tier;
+	}
+
+	/// <summary>A Samples File session on b.csv, with a.csv written five minutes before it.</summary>
+	public BSTier SamplesSession(out FileParams param)
+	{
+		PathA = Write("a.csv", FileA);
+		PathB = Write("b.csv", FileB);
+		File.SetLastWriteTime(PathA, DateTime.Now.AddMinutes(-5));
+		BSTier tier = Open("Samples File", AcquisitionType.Browser, PathB);
+		param = (FileParams)tier.BaseISetupParams;
 		return tier;
 	}
 
