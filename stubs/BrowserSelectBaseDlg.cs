@@ -31,6 +31,7 @@ namespace Sherpa.SherpaBSTier
 
 		private BSTier mBSTier = null;
 		private BrowserParam mBrowserParam = null;
+		private bool mIsMonitor = false;
 
 		public BrowserSelectBaseDlg()
 		{
@@ -50,8 +51,8 @@ namespace Sherpa.SherpaBSTier
 
 		public bool IsMonitor
 		{
-			get { return pnlMonitor.Visible; }
-			set { pnlMonitor.Visible = value; }
+			get { return mIsMonitor; }
+			set { pnlMonitor.Visible = mIsMonitor = value; }
 		}
 
 		public void InitMonitorMode(ColFilterList filterList)
