@@ -31,7 +31,6 @@ namespace Sherpa.SherpaBSTier
 
 		private BSTier mBSTier = null;
 		private BrowserParam mBrowserParam = null;
-		private bool mIsMonitor = false;
 
 		public BrowserSelectBaseDlg()
 		{
@@ -49,10 +48,10 @@ namespace Sherpa.SherpaBSTier
 
 		public ColFilterList FilterList { get; set; }
 
+		/// <summary>Shows the monitor panel with its Monitor OK button.</summary>
 		public bool IsMonitor
 		{
-			get { return mIsMonitor; }
-			set { pnlMonitor.Visible = mIsMonitor = value; }
+			set { pnlMonitor.Visible = value; }
 		}
 
 		public void InitMonitorMode(ColFilterList filterList)
