@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Sherpa.BaseSetupTier;
 using Sherpa.BSTierInterface;
 using Sherpa.SherpaBSTier;
 using Topos.BaseTypes;
@@ -56,7 +57,7 @@ public class MonitorTests : IDisposable
 			DataSet ds = mTier.DataSetRef;
 			mEvents.Add(e.AcqType + " " + Names(ds.Tables["Samples"], "SampleName") + " / " + Names(ds.Tables["Elements"], "Element"));
 		});
-		mMonitor.SetMessageDelegate(e => mEvents.Add("message " + e.Message));
+		mMonitor.SetMessageDelegate(e => mEvents.Add((e.IsSampleStatus ? "status " : "message ") + e.Message));
 		mMonitor.SetPendingCntDelegate(e => mEvents.Add("pending " + e.PendingCount));
 
 		MonitorFileParams fileParams = new MonitorFileParams();
@@ -122,6 +123,24 @@ public class MonitorTests : IDisposable
 		Assert.Equal("NEW S1,S2 / Fe,Cr,Fe,Cr", Next());
 		// Both files went into the one archive file of the day.
 		Assert.Equal(new[] { "s1.csv" }, Directory.GetFiles(mArchive).Select(Path.GetFileName));
+	}
+
+	[Fact]
+	public void HeldSamplesAreSentOnRequestAndHostMessagesReachTheMessageHandler()
+	{
+		Start(false, 2);
+		IMonitorAdvanced advanced = (IMonitorAdvanced)mTier;
+
+		Drop("s1.csv", Line(1, "0.95"));
+		Assert.Equal("pending 1", Next());
+		Assert.True(advanced.GetMonitorDataPending());
+		Assert.Equal("NEW S1 / Fe,Cr", Next());
+		Assert.False(advanced.GetMonitorDataPending());
+
+		mTier.AddMonitorMessage("checked by hand");
+		mTier.AddMonitorSampleStatus("Bar A passed");
+		Assert.Equal("message checked by hand", Next());
+		Assert.Equal("status Bar A passed", Next());
 	}
 
 	[Fact]
