@@ -156,7 +156,7 @@ public class MonitorTests : IDisposable
 			Thread.Sleep(100);
 		Assert.False(File.Exists(none));
 		Assert.Contains("S4", File.ReadAllText(Path.Combine(mArchive, "s1.csv")));
-		Assert.Equal(0, mEvents.Count);
+		Assert.Empty(mEvents);
 	}
 
 	[Fact]
