@@ -235,6 +235,7 @@ namespace ValraRia.Data
 			try 
 			{
 				BinaryFormatter binForm = new BinaryFormatter();
+				binForm.Binder = new SetupParamsBinder();
   
 				// This stream is the one written by Save in SetupMonitorQuery, so it must hold a
 				// MonitorBrowserParam.

@@ -158,6 +158,7 @@ namespace ValraRia.Data
 			try
 			{
 				BinaryFormatter fmtr = new BinaryFormatter();
+				fmtr.Binder = new SetupParamsBinder();
 				mFileParams = (FileParams) fmtr.Deserialize(stream);
 				mISetupParams = mFileParams;
 

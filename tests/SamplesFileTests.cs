@@ -230,10 +230,27 @@ public class SamplesFileTests : IDisposable
 		Assert.False(restored.GetElemOrder.IsApplyElemOrder);
 	}
 
+	/// <summary>A type that is not a parameter type, and notes when a stream makes one.</summary>
+	[Serializable]
+	private class NotParams : ISerializable
+	{
+		public static bool Made;
+		public NotParams() {}
+		protected NotParams(SerializationInfo info, StreamingContext ctxt) { Made = true; }
+		public void GetObjectData(SerializationInfo info, StreamingContext ctxt) {}
+	}
+
 	[Fact]
-	public void ACorruptParameterStreamIsRefused()
+	public void ACorruptOrForeignParameterStreamIsRefused()
 	{
 		string file = mFiles.Write("a.csv", TestFiles.FileA);
 		Assert.Throws<BSTierException>(() => TestFiles.Open("Samples File", AcquisitionType.Browser, file, new MemoryStream(new byte[] { 1, 2, 3 })));
+
+		// A stream of another type is refused before that type is made.
+		MemoryStream stream = new MemoryStream();
+		new BinaryFormatter().Serialize(stream, new NotParams());
+		stream.Position = 0;
+		Assert.Throws<BSTierException>(() => TestFiles.Open("Samples File", AcquisitionType.Browser, file, stream));
+		Assert.False(NotParams.Made);
 	}
 }
