@@ -121,19 +121,16 @@ namespace ValraRia.Data
 
 
     /// <summary>
-    /// Appends the whole monitored file to the current archive file. The text is read in full
-    /// before writing so that a read failure throws without touching the archive.
+    /// Appends the whole monitored file, byte for byte, to the current archive file. The file is read
+    /// in full before writing so that a read failure throws without touching the archive.
     /// </summary>
     private void AppendFile(string fileToArchive)
     {
-      string fileData = null;
+      byte[] fileData = null;
       
       try
       {
-        using (StreamReader reader = new StreamReader(fileToArchive))
-        {
-            fileData = reader.ReadToEnd();
-        }
+        fileData = File.ReadAllBytes(fileToArchive);
       }
       catch(SystemException e)
       {
@@ -145,9 +142,9 @@ namespace ValraRia.Data
       {
         if (fileData != null)
         {
-          using (StreamWriter sw = File.AppendText(mLastCreatedFileName))
+          using (FileStream fs = new FileStream(mLastCreatedFileName, FileMode.Append))
           {
-              sw.Write(fileData);
+              fs.Write(fileData, 0, fileData.Length);
           }
         }        
       }

@@ -48,6 +48,12 @@ public class FileArchiveTests : IDisposable
 		after.ArchiveFile(mFiles.Write("run.csv", "one\n"));
 		after.ArchiveFile(mFiles.Write("next.csv", "two\n"));
 		Assert.Equal("one\ntwo\n", InArchive("run_" + today + ".csv"));
+		// A file that is not UTF-8 is appended byte for byte.
+		string latin1 = Path.Combine(mFiles.Dir, "latin1.csv");
+		File.WriteAllBytes(latin1, new byte[] { 0x42, 0xE9, 0x0A });
+		after.ArchiveFile(latin1);
+		Assert.Equal(new byte[] { 0x6F, 0x6E, 0x65, 0x0A, 0x74, 0x77, 0x6F, 0x0A, 0x42, 0xE9, 0x0A },
+			File.ReadAllBytes(Path.Combine(mArchive, "run_" + today + ".csv")));
 
 		Archive(MonitorFileParams.NewArchFilenameRate.PerDay, "yyyyMMdd_", MonitorFileParams.ArchDateLoc.BeforeFileName)
 			.ArchiveFile(mFiles.Write("run.csv", "three\n"));
