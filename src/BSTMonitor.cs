@@ -446,7 +446,7 @@ namespace ValraRia.Data
 					{
 						mErrorOverrunCnt++;
 						if(mErrorOverrunCnt < mErrorOverrunMax)
-							this.SendMonitorMessage(new MonitorMsgEventArg(String.Format("Requested sample count of {1} has been exceeded and could result in a processing delay. Samples pending - {0}.\nPossible causes - \n1. Something has interupted the processing of the last Monitor set of samples, such as a request for user input, or\n2. Another long-running LabSpeed operation was started in a different Session, such as loading a large number of samples.", this.mSmplBrParam.SampleIDs.Count, this.mRequestedSampleCnt)) );
+							this.SendMonitorMessage(new MonitorMsgEventArg(String.Format("Requested sample count of {1} has been exceeded and could result in a processing delay. Samples pending - {0}.\nPossible causes - \n1. Something has interupted the processing of the last Monitor set of samples, such as a request for user input, or\n2. Another long-running LabSpeed operation was started in a different Session, such as loading a large number of samples.", this.mUnProcessedSampleCnt, this.mRequestedSampleCnt)) );
 					}
 				}
 

@@ -419,7 +419,6 @@ namespace ValraRia.Data
           // Process only lines containing data
           if ( (line != null) && (line != ""))
           {
-            mSplCount++;
             base.Tokenize("[,]");            
             token = base.GetToken();
 
@@ -431,6 +430,7 @@ namespace ValraRia.Data
             }
             else
             {
+             mSplCount++;
              HandleData(isBrowser, token);
             }
           }

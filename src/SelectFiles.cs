@@ -49,6 +49,7 @@ namespace ValraRia.Data
 			}
 			else
 				status = false;
+			dlg.Dispose();
 
 			mStatus = status;
 			return status;
