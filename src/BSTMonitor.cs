@@ -223,7 +223,7 @@ namespace ValraRia.Data
 			mMonBrParam = new MonitorBrowserParam();
 			// One MonitorBrowserParam object serves as the sample browser, setup and file
 			// parameters, so all four fields must point at the same instance.
-			mSmplBrParam = (SampleBrowserParam)mMonBrParam;
+			mSmplBrParam = mMonBrParam;
 			mISetupParams = mMonBrParam;
 			mFileParams = mMonBrParam;
 
@@ -259,7 +259,7 @@ namespace ValraRia.Data
 			// parameterless overload does.
 			if ( this.mMonBrParam != null) 
 			{
-				this.mSmplBrParam = (SampleBrowserParam)this.mMonBrParam;
+				this.mSmplBrParam = this.mMonBrParam;
 				mISetupParams = this.mMonBrParam;
 				mFileParams = this.mMonBrParam;
 			}
@@ -487,7 +487,7 @@ namespace ValraRia.Data
 			// return below.
 			mDataEvalInProgress = true;
 			mFileParams.FileListClear(); 
-			((BrowserParam)mFileParams).SampleIDs.Clear(); 
+			mFileParams.SampleIDs.Clear(); 
 			// Clearing the end-of-file line counts makes the read restart at line 0, so the whole
 			// file is evaluated each time.
 			mFileParams.EOFLineCntClear(); //start at line 0
