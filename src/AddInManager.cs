@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Sherpa.SherpaBSTier;
-using ValraRia.Data;
 
 namespace ValraRia.Data
 {
@@ -19,7 +18,7 @@ namespace ValraRia.Data
     /// Returns null for any data type name other than the two listed in GetDataTypeList, so callers
     /// must handle a null tier.
     /// </summary>
-    public Sherpa.SherpaBSTier.BSTier GetBSTier(Sherpa.SherpaBSTier.BSTierInfo bsTierInfo)
+    public BSTier GetBSTier(BSTierInfo bsTierInfo)
     {
       BSTier bsTier = null;
 
@@ -37,7 +36,7 @@ namespace ValraRia.Data
     /// <summary>
     /// These names must match the strings compared in GetBSTier exactly.
     /// </summary>
-    public System.Collections.ArrayList GetDataTypeList()
+    public ArrayList GetDataTypeList()
     {
       ArrayList list = new ArrayList();      
       list.Add("Samples File");

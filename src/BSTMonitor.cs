@@ -181,10 +181,10 @@ namespace ValraRia.Data
 				{
 					// Opening with the default share mode fails while the writer still holds the
 					// file, so this empty open is the readiness test.
-					using (System.IO.FileStream fs = new System.IO.FileStream(pathfilename, System.IO.FileMode.Open)) { }
+					using (FileStream fs = new FileStream(pathfilename, FileMode.Open)) { }
 					return false;
 				}
-				catch (System.IO.IOException er)
+				catch (IOException er)
 				{
 					errorMsg = er.Message;
 					if (File.Exists(pathfilename))
@@ -864,7 +864,7 @@ namespace ValraRia.Data
 			{
 				mFileWatcher.EnableRaisingEvents = false;
 			}
-			catch (System.IO.IOException e)
+			catch (IOException e)
 			{
 				throw new BSTierException("Failure stopping file monitor", e);
 			}
@@ -912,7 +912,7 @@ namespace ValraRia.Data
 					mFileWatcher.IncludeSubdirectories = mMonitorFileParam.IncludeSubDirs;
 					// Only name and last-write changes raise events, matching the Renamed and
 					// Changed handlers.
-					mFileWatcher.NotifyFilter = System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.LastWrite;
+					mFileWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite;
 
 					// Handlers are removed before adding so repeated setup calls never attach them
 					// twice.

@@ -19,7 +19,7 @@ namespace ValraRia.Data
   /// table linked by SplID. A browser scan records only line positions and element names; a session
   /// load reads the selected lines with their element results.
   /// </summary>
-  public class SampleFile : Topos.TPDataTier.FileTxt, Sherpa.DataTierInterface.IGetData
+  public class SampleFile : FileTxt, IGetData
   {
     private DataTable mSplTbl = null;
     private DataTable mElemTbl = null;
