@@ -5,7 +5,7 @@ using Sherpa.SherpaBSTier;
 namespace ValraRia.Data
 {
   /// <summary>
-  /// FLBMgr's purpose is to create an instance of the callers request. The GetBSTier
+  /// AddInManager's purpose is to create an instance of the callers request. The GetBSTier
   /// method determines the request callers type and creates the type.
   /// </summary>
   public class AddInManager : IAddInMgr
