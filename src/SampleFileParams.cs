@@ -1,6 +1,12 @@
 using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Sherpa.DataTierInterface;
 using Sherpa.SherpaBSTier;
+using Topos.ToposExceptions;
 
 namespace ValraRia.Data
 {
@@ -9,7 +15,7 @@ namespace ValraRia.Data
   /// base parameters.
   /// </summary>
   [Serializable]
-  public class SampleBrowserParam : BrowserSelectBaseParam, System.Runtime.Serialization.ISerializable 
+  public class SampleBrowserParam : BrowserSelectBaseParam, ISerializable 
   {
     private bool mRunningAvgEnable = false;
     private int mVersion = 2;
@@ -19,8 +25,8 @@ namespace ValraRia.Data
     {
     }       
 
-    protected SampleBrowserParam(System.Runtime.Serialization.SerializationInfo info,
-                               System.Runtime.Serialization.StreamingContext ctxt) : 
+    protected SampleBrowserParam(SerializationInfo info,
+                               StreamingContext ctxt) : 
                                base(info, ctxt)
     {
       int version = (int)info.GetValue("SampleBrowserVersion", typeof(int));
@@ -33,8 +39,8 @@ namespace ValraRia.Data
       }
     }
 
-    public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
-                                  System.Runtime.Serialization.StreamingContext ctxt)
+    public override void GetObjectData(SerializationInfo info,
+                                  StreamingContext ctxt)
     {
       base.GetObjectData(info, ctxt);
       info.AddValue("SampleBrowserVersion", mVersion);
@@ -65,26 +71,26 @@ namespace ValraRia.Data
       set {mRunningAvgSplCnt = value;}
     }
 
-    public override void Save(System.IO.Stream stream)
+    public override void Save(Stream stream)
     {
       try
       {
-        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = 
-          new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        BinaryFormatter formatter = 
+          new BinaryFormatter();
 
         formatter.Serialize(stream, this);
       }
-      catch(System.Runtime.Serialization.SerializationException e)
+      catch(SerializationException e)
       {
-        throw new Topos.ToposExceptions.BSTierException("Failed Saving Session Query params", e);
+        throw new BSTierException("Failed Saving Session Query params", e);
       }
-      catch(System.Reflection.TargetInvocationException ee)
+      catch(TargetInvocationException ee)
       {
-        throw new Topos.ToposExceptions.BSTierException("Failed Saving Session Query params", ee);
+        throw new BSTierException("Failed Saving Session Query params", ee);
       }
       catch (SystemException er)
       {
-        throw new Topos.ToposExceptions.BSTierException("Failed Saving Session Query Params", er);
+        throw new BSTierException("Failed Saving Session Query Params", er);
       }
     }
   }
@@ -95,36 +101,36 @@ namespace ValraRia.Data
   /// header positions are empty again after loading.
   /// </summary>
   [Serializable]
-  public class FileParams : SampleBrowserParam, System.Runtime.Serialization.ISerializable
+  public class FileParams : SampleBrowserParam, ISerializable
   {
     private string mFilename = null;
     private string mRootPath = null;
-    private System.Collections.ArrayList mFileList = null;
+    private ArrayList mFileList = null;
     private int mLineCnt = 0;
     private int mSampleIdx = 0;
-    private System.Collections.Hashtable mEOFLineCnt = null;
+    private Hashtable mEOFLineCnt = null;
     private bool mIsGetAll = false;
-    private System.Collections.ArrayList mHeaderLineCnt = null;
+    private ArrayList mHeaderLineCnt = null;
     private int mHeaderLineCntIdx = 0;
 
     public FileParams()
     {
-      mFileList = new System.Collections.ArrayList();
-      mEOFLineCnt = new System.Collections.Hashtable();
-      mHeaderLineCnt = new System.Collections.ArrayList();
+      mFileList = new ArrayList();
+      mEOFLineCnt = new Hashtable();
+      mHeaderLineCnt = new ArrayList();
     }    
 
-    protected FileParams(System.Runtime.Serialization.SerializationInfo info,
-                               System.Runtime.Serialization.StreamingContext ctxt) : 
+    protected FileParams(SerializationInfo info,
+                               StreamingContext ctxt) : 
                                base(info, ctxt)
     {
-      mFileList = new System.Collections.ArrayList();
-      mEOFLineCnt = new System.Collections.Hashtable();
-      mHeaderLineCnt = new System.Collections.ArrayList();
+      mFileList = new ArrayList();
+      mEOFLineCnt = new Hashtable();
+      mHeaderLineCnt = new ArrayList();
     }
 
-    public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
-                                  System.Runtime.Serialization.StreamingContext ctxt)
+    public override void GetObjectData(SerializationInfo info,
+                                  StreamingContext ctxt)
     {
       base.GetObjectData(info, ctxt);
     }
@@ -153,7 +159,7 @@ namespace ValraRia.Data
       set {mSampleIdx = value;}
     }
     
-    public System.Collections.ArrayList GetFileList
+    public ArrayList GetFileList
     {
       get{return mFileList;}
     }
@@ -195,7 +201,7 @@ namespace ValraRia.Data
       }
       else
       {
-        mEOFLineCnt = new System.Collections.Hashtable();
+        mEOFLineCnt = new Hashtable();
       }
     }
 
@@ -258,26 +264,26 @@ namespace ValraRia.Data
       }
     }
 
-    public override void Save(System.IO.Stream stream)
+    public override void Save(Stream stream)
     {
       try
       {
-        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = 
-          new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        BinaryFormatter formatter = 
+          new BinaryFormatter();
 
         formatter.Serialize(stream, this);
       }
-      catch(System.Runtime.Serialization.SerializationException e)
+      catch(SerializationException e)
       {
-        throw new Topos.ToposExceptions.BSTierException("Failed Saving Session Query params", e);
+        throw new BSTierException("Failed Saving Session Query params", e);
       }
-      catch(System.Reflection.TargetInvocationException ee)
+      catch(TargetInvocationException ee)
       {
-        throw new Topos.ToposExceptions.BSTierException("Failed Saving Session Query params", ee);
+        throw new BSTierException("Failed Saving Session Query params", ee);
       }
       catch (SystemException er)
       {
-        throw new Topos.ToposExceptions.BSTierException("Failed Saving Session Query Params", er);
+        throw new BSTierException("Failed Saving Session Query Params", er);
       }
     }
   }
