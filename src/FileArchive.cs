@@ -12,14 +12,14 @@ namespace ValraRia.Data
   public class FileArchive
   {
     private string mLastCreatedFileName;
-    private DateTime mLastCreatedDataTime;
+    private DateTime mLastCreatedDateTime;
     private string mFileToArchive;
     private MonitorFileParams mMonitorFileParams;
 
     public FileArchive()
     {
       mLastCreatedFileName = null;
-      mLastCreatedDataTime = new DateTime(2010,1,1);
+      mLastCreatedDateTime = new DateTime(2010,1,1);
     }
 
     /// <summary>
@@ -47,22 +47,22 @@ namespace ValraRia.Data
         else if (mMonitorFileParams.NewArchFilename_Rate ==
                 MonitorFileParams.NewArchFilenameRate.PerHour)
         {
-          batchDate = mLastCreatedDataTime.AddHours(1.0);
+          batchDate = mLastCreatedDateTime.AddHours(1.0);
         }
         else if (mMonitorFileParams.NewArchFilename_Rate ==
                 MonitorFileParams.NewArchFilenameRate.PerDay)
         {
-          batchDate = mLastCreatedDataTime.AddDays(1.0);
+          batchDate = mLastCreatedDateTime.AddDays(1.0);
         }
         else if (mMonitorFileParams.NewArchFilename_Rate ==
                 MonitorFileParams.NewArchFilenameRate.PerWeek)
         {
-          batchDate = mLastCreatedDataTime.AddDays(7.0);
+          batchDate = mLastCreatedDateTime.AddDays(7.0);
         }
         else if (mMonitorFileParams.NewArchFilename_Rate ==
                 MonitorFileParams.NewArchFilenameRate.PerMonth)
         {
-          batchDate = mLastCreatedDataTime.AddMonths(1);
+          batchDate = mLastCreatedDateTime.AddMonths(1);
         }
 
         // A rate outside the listed values leaves batchDate as now, so this comparison is false
@@ -93,12 +93,12 @@ namespace ValraRia.Data
         {
           File.Copy(fileToArchive, filename);
           mLastCreatedFileName = filename;
-          mLastCreatedDataTime = DateTime.Now;
+          mLastCreatedDateTime = DateTime.Now;
         }
         else if (mLastCreatedFileName == null)
         {
           mLastCreatedFileName = filename;
-          mLastCreatedDataTime = File.GetCreationTime(filename);
+          mLastCreatedDateTime = File.GetCreationTime(filename);
           Archive(fileToArchive);
         }
         else
@@ -194,7 +194,7 @@ namespace ValraRia.Data
     {
       mMonitorFileParams = monitorFileParams;
       mLastCreatedFileName = null;
-      mLastCreatedDataTime = new DateTime(2010,1,1);
+      mLastCreatedDateTime = new DateTime(2010,1,1);
     }
 
 
