@@ -286,8 +286,7 @@ namespace ValraRia.Data
 
 		protected override DataSet GetData()
 		{
-			DataSet ds = new DataSet();
-			return ds;
+			return new DataSet();
 		}
 
 		protected void ApplyFilters(ArrayList sampleIDs, int sampleIdIndex)
@@ -363,8 +362,7 @@ namespace ValraRia.Data
 
 		protected virtual BrowserSelectionDlg GetBrowserDlg()
 		{
-			MonitorBrowserDlg brwDlg = new MonitorBrowserDlg(this, mISetupParams, this);
-			return brwDlg;
+			return new MonitorBrowserDlg(this, mISetupParams, this);
 		}
 
 		protected void FileOnRenamed( object sender, RenamedEventArgs e)
@@ -947,9 +945,7 @@ namespace ValraRia.Data
 		public virtual bool SetupMonitorQuery()
 		{
 			bool success = false;
-			BrowserSelectionDlg browserDlg = null;
-
-			browserDlg = GetBrowserDlg();
+			BrowserSelectionDlg browserDlg = GetBrowserDlg();
 
 			if (browserDlg != null)
 			{
@@ -1042,8 +1038,7 @@ namespace ValraRia.Data
 		/// <param name="msg"></param>
 		public override void AddMonitorMessage( string msg)
 		{
-			MonitorMsgEventArg evArg = new MonitorMsgEventArg(msg);
-			this.SendMonitorMessage(evArg);
+			this.SendMonitorMessage(new MonitorMsgEventArg(msg));
 		}
 
 		/// <summary>
@@ -1052,8 +1047,7 @@ namespace ValraRia.Data
 		/// <param name="msg"></param>
 		public override void AddMonitorSampleStatus(string msg)
 		{
-			MonitorMsgEventArg evArg = new MonitorMsgEventArg(msg, true);
-			this.SendMonitorMessage(evArg);
+			this.SendMonitorMessage(new MonitorMsgEventArg(msg, true));
 		}
 		#region IMonitorBrowser Members
 

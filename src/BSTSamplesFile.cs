@@ -82,8 +82,7 @@ namespace ValraRia.Data
 		{	
 			get
 			{
-				DataSet ds = new DataSet();
-				return ds;
+				return new DataSet();
 			}
 		}
 		
@@ -190,8 +189,6 @@ namespace ValraRia.Data
 		/// <returns>The form</returns>
 		protected override IBSTierSetup InvokeBSTierSetup()
 		{
-			BrowserSelectionDlg dlg = null;
-
 			// No Acquisition type as this is only for Off-line
 
 			if (mProviderFile != null)
@@ -200,8 +197,7 @@ namespace ValraRia.Data
 				SelectFiles selFiles = new SelectFiles();
 				if (selFiles.GetFiles(mFileParams, tmpFile) == true)
 				{
-					dlg = new BrowserSelectionDlg(this, mFileParams);
-					return dlg;
+					return new BrowserSelectionDlg(this, mFileParams);
 				}
 				else
 					return selFiles;
