@@ -16,7 +16,7 @@ using Sherpa.DataTierInterface;
 namespace ValraRia.Data
 {
 	/// <summary>
-	/// Summary description for BSTier.
+	/// Summary description for BSTSamplesFile.
 	/// </summary>
 	public class BSTSamplesFile : BSTier
 	{
